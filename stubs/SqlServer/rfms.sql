@@ -1,0 +1,12 @@
+CREATE OR REPLACE DATABASE RFMSConnect;
+CREATE TABLE RFMSConnect.Insight_DeleteTable (FileCode INT, InvoiceNum VARCHAR(9), LineNum INT, ActionFlag INT);
+CREATE OR REPLACE DATABASE RFMS;
+CREATE TABLE RFMS.Parameters (CustomerNumber INT);
+INSERT INTO RFMS.Parameters VALUES (4711);
+CREATE TABLE RFMS.Header (FileCode INT, InvoiceNum VARCHAR(9));
+INSERT INTO RFMS.Header VALUES (1, '100001'), (2, '100002'), (3, '100003');
+CREATE TRIGGER RFMS.RFMSConnect_Delete_Header AFTER DELETE ON RFMS.Header FOR EACH ROW
+	INSERT INTO RFMSConnect.Insight_DeleteTable VALUES (OLD.FileCode, OLD.InvoiceNum, 0, 0);
+CREATE OR REPLACE DATABASE Insights;
+CREATE TABLE Insights.UploadHistory (Id INT);
+INSERT INTO Insights.UploadHistory VALUES (1), (2);
